@@ -10,6 +10,7 @@ namespace AppDel.Tests
     public class ProgramTests : IDisposable
     {
         private const string Uninstall = "SOFTWARE/Microsoft/Windows/CurrentVersion/Uninstall";
+        private const string Uninstall32 = "SOFTWARE/WOW6432Node/Microsoft/Windows/CurrentVersion/Uninstall";
         private const string Usage = "USAGE: AppDel [print|remove|confirm] \"Program name\"";
         private readonly string Root = Directory.CreateTempSubdirectory("appdel").FullName;
 
@@ -49,7 +50,7 @@ namespace AppDel.Tests
             {
                 Entry("LocalMachine", Uninstall + "/{A1}", "Editor One", "MsiExec.exe /I{A1}"),
                 Entry("CurrentUser", Uninstall + "/Three", "Editor Three", "rm -r " + Path.Combine(Root, "CurrentUser", Uninstall, "Three")),
-                Entry("LocalMachine", "SOFTWARE/WOW6432Node/Microsoft/Windows/CurrentVersion/Uninstall/{B2}", "Editor Two", "MsiExec.exe /X{B2}"),
+                Entry("LocalMachine", Uninstall32 + "/{B2}", "Editor Two", "MsiExec.exe /X{B2}"),
             };
         }
 
@@ -72,7 +73,7 @@ namespace AppDel.Tests
         {
             Entry("LocalMachine", Uninstall + "/One", "Big Tool", "one.exe");
             Entry("CurrentUser", Uninstall + "/Two", "toolbox", "two.exe");
-            Entry("LocalMachine", "SOFTWARE/WOW6432Node/Microsoft/Windows/CurrentVersion/Uninstall/Three", "TOOL 32", "three.exe");
+            Entry("LocalMachine", Uninstall32 + "/Three", "TOOL 32", "three.exe");
             Entry("LocalMachine", Uninstall + "/Other", "Editor", "other.exe");
             Entry("LocalMachine", Uninstall + "/Nameless", null, "tool.exe");
             string output = Run("", "print", "tOoL");
