@@ -49,8 +49,8 @@ namespace AppDel.Tests
             return new[]
             {
                 Entry("LocalMachine", Uninstall + "/{A1}", "Editor One", "MsiExec.exe /I{A1}"),
-                Entry("CurrentUser", Uninstall + "/Three", "Editor Three", "rm -r " + Path.Combine(Root, "CurrentUser", Uninstall, "Three")),
-                Entry("LocalMachine", Uninstall32 + "/{B2}", "Editor Two", "MsiExec.exe /X{B2}"),
+                Entry("CurrentUser", Uninstall + "/Two", "Editor Two", "rm -r " + Path.Combine(Root, "CurrentUser", Uninstall, "Two")),
+                Entry("LocalMachine", Uninstall32 + "/{C3}", "Editor Three", "MsiExec.exe /X{C3}"),
             };
         }
 
