@@ -96,7 +96,7 @@ namespace AppDel
                         if (z % 2 == 0 && sub != "")
                         {
                             Console.WriteLine("Remove " + sub + "?");
-                            yesno = Console.ReadLine().ToUpper();
+                            yesno = (Console.ReadLine() ?? "").ToUpper();
                         }
                         if (z % 2 != 0)
                         {
@@ -148,6 +148,7 @@ namespace AppDel
         static private string GetRegistryInstalls(string SearchString, RegistryHive BaseHive, bool CPU64)
         {
             RegistryKey Hive = RegistryKey.OpenRemoteBaseKey(BaseHive, System.Environment.MachineName);
+            using RegistryKey BaseKey = Hive;
             if (CPU64)
             {
                 // On 64-bit Windows this view holds the entries of 32-bit programs.
@@ -164,6 +165,7 @@ namespace AppDel
             {
                 return "";
             }
+            using RegistryKey UninstallKey = Hive;
 
             string[] Programs = Hive.GetSubKeyNames();
 
@@ -172,7 +174,7 @@ namespace AppDel
             {
                 try
                 {
-                    RegistryKey Program = Hive.OpenSubKey(SubKey);
+                    using RegistryKey Program = Hive.OpenSubKey(SubKey);
                     // The match is a case-insensitive substring test, so "office" matches
                     // "Microsoft Office Professional".
                     if (Program.GetValue("DisplayName").ToString().ToUpper().Contains(SearchString.ToUpper()))

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace Microsoft.Win32
 {
-    public sealed class RegistryKey
+    public sealed class RegistryKey : IDisposable
     {
         private readonly string KeyPath;
 
@@ -37,6 +37,11 @@ namespace Microsoft.Win32
         {
             string valuePath = Path.Combine(KeyPath, name);
             return File.Exists(valuePath) ? File.ReadAllText(valuePath) : null;
+        }
+
+        // A folder holds no handle, so there is nothing to release.
+        public void Dispose()
+        {
         }
     }
 }
